@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace BeaconBroadcaster
+{
+    public partial class App : System.Windows.Application
+    {
+
+    }
+}
