@@ -1,7 +1,6 @@
 using BeaconBroadcaster.Models;
 using BeaconBroadcaster.ViewModels;
 using System;
-using System.Linq;
 using Windows.Devices.Bluetooth;
 using Xunit;
 
