@@ -61,9 +61,10 @@ namespace BeaconBroadcaster.Services
                 _publishers[beacon] = publisher;
                 return Task.FromResult(true);
             }
-            catch
+            catch (Exception ex)
             {
-                return Task.FromResult(false);
+                // The fault is handed on so the caller's error handler shows its real message.
+                return Task.FromException<bool>(ex);
             }
         }
 
@@ -108,8 +109,7 @@ namespace BeaconBroadcaster.Services
             // iBeacon UUIDs are sent in big-endian format,
             // but .NET's Guid.ToByteArray() returns the first three groups in little-endian ordering
             Guid uuid = Guid.Parse(beacon.UUID);
-            // Guid.Parse throws on a malformed UUID; the caller's catch turns that into a false
-            // result.
+            // Guid.Parse throws on a malformed UUID; the caller's catch hands that fault on.
             byte[] uuidBytes = uuid.ToByteArray();
 
             // Convert to iBeacon byte order (big-endian)

@@ -60,12 +60,12 @@ namespace BeaconBroadcaster.Tests
         }
 
         [Fact]
-        public async Task MalformedUuidFailsAndPutsNothingOnAir()
+        public async Task MalformedUuidFaultsWithItsOwnErrorAndPutsNothingOnAir()
         {
             Beacon beacon = SampleBeacon();
             beacon.UUID = "not-a-uuid";
 
-            Assert.False(await _service.StartBroadcastingAsync(beacon));
+            await Assert.ThrowsAsync<FormatException>(() => _service.StartBroadcastingAsync(beacon));
             Assert.Empty(BluetoothLEAdvertisementPublisher.OnAir);
         }
     }
