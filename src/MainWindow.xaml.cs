@@ -21,21 +21,21 @@ namespace BeaconBroadcaster
         {
             // The sender is the ListBox; its inner ScrollViewer is found by walking the visual
             // tree.
-            var scrollViewer = sender as ListBox;
-            if (scrollViewer != null)
+            var listBox = sender as ListBox;
+            if (listBox != null)
             {
-                var scrollViewerInner = GetScrollViewer(scrollViewer);
-                if (scrollViewerInner != null)
+                var scrollViewer = GetScrollViewer(listBox);
+                if (scrollViewer != null)
                 {
                     // Each wheel notch moves 48 units, one way per direction, whatever the size of
                     // the delta.
                     if (e.Delta < 0)
                     {
-                        scrollViewerInner.ScrollToVerticalOffset(scrollViewerInner.VerticalOffset + 48);
+                        scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + 48);
                     }
                     else
                     {
-                        scrollViewerInner.ScrollToVerticalOffset(scrollViewerInner.VerticalOffset - 48);
+                        scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - 48);
                     }
                     // Marking the event handled keeps the ListBox's own wheel scrolling from also
                     // running.
