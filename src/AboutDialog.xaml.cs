@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace BeaconBroadcaster
 {
-    public partial class AboutDialog : System.Windows.Window
+    public partial class AboutDialog : Window
     {
         public AboutDialog()
         {

@@ -4,7 +4,7 @@ using System.Windows.Media;
 
 namespace BeaconBroadcaster
 {
-    public partial class MainWindow : System.Windows.Window
+    public partial class MainWindow : Window
     {
         public MainWindow()
         {

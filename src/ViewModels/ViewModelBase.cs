@@ -17,7 +17,7 @@ namespace BeaconBroadcaster.ViewModels
         {
             // Equal values raise no notification and return false, so callers can react only to
             // real changes.
-            if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value)) return false;
+            if (EqualityComparer<T>.Default.Equals(field, value)) return false;
             field = value;
             OnPropertyChanged(propertyName);
             return true;
